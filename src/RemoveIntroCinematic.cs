@@ -18,7 +18,7 @@ using Object = UnityEngine.Object;
 namespace RemoveIntroCinematic
 {
     [BepInPlugin(PluginGUID, PluginName, PluginVersion)]
-    [BepInDependency("com.rune580.riskofoptions", BepInDependency.DependencyFlags.SoftDependency)]
+    [BepInDependency(RiskOfOptionsCompat.PluginGUID, BepInDependency.DependencyFlags.SoftDependency)]
     public class RemoveIntroCinematicPlugin : BaseUnityPlugin
     {
         public const string PluginGUID = "com.elevated.RemoveIntroCinematic";
@@ -64,7 +64,7 @@ namespace RemoveIntroCinematic
             skipIntroMusic = Config.Bind("General", "SkipIntroMusic", true,
                 "Don't play the intro music during startup. Music starts normally once the main menu is reached.");
 
-            if (Chainloader.PluginInfos.ContainsKey("com.rune580.riskofoptions"))
+            if (Chainloader.PluginInfos.ContainsKey(RiskOfOptionsCompat.PluginGUID))
             {
                 RiskOfOptionsCompat.Init(Path.GetDirectoryName(Info.Location), skipSplash, skipIntro, skipIntroMusic);
             }
